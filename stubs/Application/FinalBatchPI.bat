@@ -1,0 +1,1 @@
+rem Stand-in for the simulator application's FinalBatchPI.bat

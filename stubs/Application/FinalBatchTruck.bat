@@ -1,0 +1,1 @@
+rem Stand-in for the simulator application's FinalBatchTruck.bat
