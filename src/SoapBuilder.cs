@@ -25,6 +25,7 @@ namespace BraveRio.Net {
             foreach (string p in perifericos) {
                 soap += ("<item xsi:type=\"xsd:string\">" + p + "</item>");
             }
+            soap += ("</perifericos></__numeric_0></ns1667:registerSim></SOAP-ENV:Body></SOAP-ENV:Envelope>");
             return soap;
         }
 
