@@ -12,9 +12,7 @@ namespace BraveRio.Net
 
         public CloudServicesCache()
         {
-            // Relative path, so the file is resolved against the process's current directory and
-            // not the configured data directory.
-            filename = ".\\Data\\CloudServices\\cloudServices.db";
+            filename = config.getConfig("dataDir") + "\\CloudServices\\cloudServices.db";
             doc = new XmlDocument();
             doc.AppendChild(doc.CreateNode(XmlNodeType.XmlDeclaration, "", ""));
             doc.AppendChild(doc.CreateElement("cache"));

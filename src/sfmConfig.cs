@@ -22,17 +22,19 @@ namespace BraveRio.Net
             log.Info(logLoc, "Cargando archivo de configuración...");
             if (File.Exists(pathXML))
             {
-                // Every child of every config element becomes an entry; comment and text nodes are
-                // included under their node names.
+                // Every element child of every config element becomes an entry; comment and text
+                // nodes are skipped.
                 configXML.Load(pathXML);
                 XmlNodeList configNodeList = configXML.GetElementsByTagName("config");
                 foreach (XmlNode n in configNodeList)
                 {
                     foreach (XmlNode c in n.ChildNodes)
                     {
-                        // Dictionary.Add throws on a repeated name, so a duplicate setting aborts
-                        // construction.
-                        dict.Add(c.Name, c.InnerText);
+                        // A repeated name keeps the last value.
+                        if (c.NodeType == XmlNodeType.Element)
+                        {
+                            dict[c.Name] = c.InnerText;
+                        }
                     }
                 }
             }

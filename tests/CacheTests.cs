@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace BraveRio.Net.Tests
@@ -24,12 +25,15 @@ namespace BraveRio.Net.Tests
         }
 
         [Fact]
-        public void config_gives_null_for_a_missing_setting()
+        public void config_gives_null_for_a_missing_setting_and_skips_comments()
         {
             using (new WorkFolder())
             {
                 Assert.Equal("5000", new sfmConfig().getConfig("timeout"));
                 Assert.Null(new sfmConfig().getConfig("noExiste"));
+
+                File.WriteAllText("Data/sfm.xml", "<config><!-- uno --><timeout>1</timeout><!-- dos --><timeout>7000</timeout></config>");
+                Assert.Equal("7000", new sfmConfig().getConfig("timeout"));
             }
         }
     }
