@@ -95,16 +95,16 @@ namespace BraveRio.Net
                 log.Info(logLoc, "Comenzando proceso de getHWID");
 
                 //Se obtiene el HWID actual del sistema
-                int notAvailableBool;
+                int notAvailable;
                 string hardwareID, hwidSFM = "";
 
                 if (this.wmi.hwid == "")
                 {
-                    notAvailableBool = 1;
+                    notAvailable = 1;
                 }
                 else
                 {
-                    notAvailableBool = 0;
+                    notAvailable = 0;
                 }
 
                 if(wmi.hwidSFM == "UNKNOWN")
@@ -130,7 +130,7 @@ namespace BraveRio.Net
                 log.Info(logLoc, "Construyendo respuesta de getHWID");
 
 
-                response = SoapBuilder.buildHWID(hardwareID, notAvailableBool.ToString());
+                response = SoapBuilder.buildHWID(hardwareID, notAvailable.ToString());
 
                 log.Data(logLoc, "Respuesta: " + response);
                 
